@@ -186,7 +186,7 @@ namespace Android.App
         /// </summary>
         internal static int Size(string value, int screen)
         {
-            if (value == "match_parent" || value == "fill_parent")
+            if (value == "match_parent")
             {
                 return screen;
             }

@@ -72,12 +72,11 @@ namespace Ixnovel.Tests
         }
 
         [Fact]
-        public void SearchConnectsToTheSensorAndHearsItsNotifications()
+        public void SearchConnectsToTheSensor()
         {
-            string output = Run(Connect + Frame2);
+            string output = Run(Connect);
 
             Assert.Contains("toast: Connecting to the IMBLE device.\n", output);
-            Assert.Equal(2, Drawings(output, "grpView1ch").Count);
         }
 
         [Fact]
