@@ -141,7 +141,7 @@ namespace Ixnovel.Tests
         [Fact]
         public void NotificationOfTheWriteCharacteristicChangesNothing()
         {
-            string output = Run(Connect + "notify " + Write + " 30303030 413A 03 0014000000 00 00 0000000A00 0D0A\n");
+            string output = Run(Connect + Frame2.Replace(Read, Write));
 
             Assert.Single(Drawings(output, "grpView1ch"));
             Assert.Single(Drawings(output, "grpView2ch"));
