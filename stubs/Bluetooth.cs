@@ -161,6 +161,9 @@ namespace Android.Bluetooth
     {
         internal readonly BluetoothDevice Device;
         internal readonly BluetoothGattCallback Callback;
+        // A descriptor write that the peripheral has not answered yet; the client takes one
+        // request at a time.
+        bool busy;
 
         internal BluetoothGatt(BluetoothDevice device, BluetoothGattCallback callback)
         {
@@ -200,12 +203,34 @@ namespace Android.Bluetooth
 
         /// <summary>
         /// The peripheral keeps the value written; EnableNotificationValue on a characteristic's
-        /// 2902 descriptor has it send that characteristic's notifications.
+        /// 2902 descriptor has it send that characteristic's notifications. Its answer,
+        /// OnDescriptorWrite, comes through the UI queue; until then another write is refused.
         /// </summary>
         public bool WriteDescriptor(BluetoothGattDescriptor descriptor)
         {
+            if (busy)
+            {
+                return false;
+            }
+            busy = true;
             descriptor.Written = descriptor.Value;
+            Launcher.Post(() =>
+            {
+                busy = false;
+                Callback.OnDescriptorWrite(this, descriptor, GattStatus.Success);
+            });
             return true;
+        }
+
+        /// <summary>
+        /// Ends the connection; the peripheral sends no more notifications to it.
+        /// </summary>
+        public void Close()
+        {
+            if (Radio.Connected == this)
+            {
+                Radio.Connected = null;
+            }
         }
 
         public bool WriteCharacteristic(BluetoothGattCharacteristic characteristic)
@@ -223,6 +248,10 @@ namespace Android.Bluetooth
         }
 
         public virtual void OnServicesDiscovered(BluetoothGatt gatt, GattStatus status)
+        {
+        }
+
+        public virtual void OnDescriptorWrite(BluetoothGatt gatt, BluetoothGattDescriptor descriptor, GattStatus status)
         {
         }
 

@@ -74,9 +74,11 @@ namespace Ixnovel.Tests
         [Fact]
         public void SearchConnectsToTheSensor()
         {
-            string output = Run(Connect);
+            string output = Run(Connect + Frame2);
 
             Assert.Contains("toast: Connecting to the IMBLE device.\n", output);
+            // The read characteristic's notifications are on once the first descriptor write is answered.
+            Assert.Equal(2, Drawings(output, "grpView1ch").Count);
         }
 
         [Fact]
@@ -203,6 +205,10 @@ namespace Ixnovel.Tests
             Assert.Equal("0 10 20 30 40", GridOf(Drawings(output, "grpView1ch")[1]));
             Assert.Equal("0 10 20 30 40", GridOf(Drawings(output, "grpView2ch")[1]));
             Assert.Contains("DrawRect 77 227 127 270 Blue", Drawings(output, "grpView1ch")[1]);
+
+            // A slow pinch-out at range 25: 25 / 0.98 gives 25.5, which widens the range to 26.
+            output = Run(Connect + "pinch grpView1ch 4\npinch grpView1ch 0.98\n" + Frame2);
+            Assert.Equal("0 5 10 15 20 25", GridOf(Drawings(output, "grpView1ch")[1]));
         }
 
         [Fact]

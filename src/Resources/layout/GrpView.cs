@@ -285,8 +285,9 @@ namespace Ixnovel.Resources.layout
         {
             int range = target.GetDrawRange();
             // Spreading the fingers gives a factor above 1, which shrinks the range and zooms in.
-            // The change goes through the activity so both views stay in step.
-            target.GetParent().SetDrawRange((int)(range / detector.ScaleFactor));
+            // The change goes through the activity so both views stay in step. A factor below 1
+            // rounds up, so that the small steps of a slow pinch still widen a small range.
+            target.GetParent().SetDrawRange((int)(detector.ScaleFactor < 1 ? Math.Ceiling(range / detector.ScaleFactor) : range / detector.ScaleFactor));
             return base.OnScale(detector);
         }
 

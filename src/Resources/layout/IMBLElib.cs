@@ -197,7 +197,12 @@ namespace Ixnovel.Resources.layout
                 if (bleDevice != null)
                 {
                     // Connects with autoConnect off, so the attempt fails rather than waiting if
-                    // the device goes out of range.
+                    // the device goes out of range. A connection from an earlier search is closed
+                    // first.
+                    if (gattCallback.blueGatt != null)
+                    {
+                        gattCallback.blueGatt.Close();
+                    }
                     gattCallback.blueGatt = bleDevice.ConnectGatt(context, false, gattCallback);
                     gattCallback.blueGatt.Connect();
 
@@ -234,6 +239,7 @@ namespace Ixnovel.Resources.layout
             public BluetoothGatt blueGatt;
             BluetoothGattCharacteristic chrRead;
             BluetoothGattCharacteristic chrWrite;
+            BluetoothGattDescriptor descPending;
 
             FFTData[] fftDatas;
             FFTData[] fftAvgs;
@@ -288,8 +294,9 @@ namespace Ixnovel.Resources.layout
                 {
                     // 転送用のキャラクタリスティックを取得し、メンバ変数に保持する
                     BluetoothGattCharacteristic chr0 = service_imble.GetCharacteristic(CHAR_WRITE_UUID);
-                    // The write characteristic also has notifications enabled. Two descriptor
-                    // writes are issued back to back with no wait for the first to complete.
+                    // The write characteristic also has notifications enabled. GATT takes one
+                    // request at a time, so a descriptor write refused while the first is pending
+                    // waits for OnDescriptorWrite.
                     if (chr0 != null)
                     {
                         chrWrite = chr0;
@@ -315,10 +322,24 @@ namespace Ixnovel.Resources.layout
                         {
                             byte[] value1 = BluetoothGattDescriptor.EnableNotificationValue.ToArray();
                             desc1.SetValue(value1);
-                            gatt.WriteDescriptor(desc1);
+                            if (!gatt.WriteDescriptor(desc1))
+                            {
+                                descPending = desc1;
+                            }
                         }
                     }
 
+                }
+            }
+
+            public override void OnDescriptorWrite(BluetoothGatt gatt, BluetoothGattDescriptor descriptor, [Android.Runtime.GeneratedEnum]GattStatus status)
+            {
+                base.OnDescriptorWrite(gatt, descriptor, status);
+                if (descPending != null)
+                {
+                    BluetoothGattDescriptor desc = descPending;
+                    descPending = null;
+                    gatt.WriteDescriptor(desc);
                 }
             }
 
