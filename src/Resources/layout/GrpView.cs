@@ -192,7 +192,6 @@ namespace Ixnovel.Resources.layout
 
             int width = rect.Width();
             int height = rect.Height();
-            int step = rect.Width() / 10;
             int heightS = height / 6;
 
             // Fits a square for the pie: centred vertically in a tall view, or on the right side

@@ -77,7 +77,7 @@ namespace Ixnovel.Resources.layout
         // コールバックを設定する
         public void SetCallback(Action act, View view)
         {
-            gattCallback.SetCallback(act, view); ;
+            gattCallback.SetCallback(act, view);
         }
 
         //--------------------------------------------
@@ -300,7 +300,7 @@ namespace Ixnovel.Resources.layout
                     if (chr0 != null)
                     {
                         chrWrite = chr0;
-                        bool regist0 = gatt.SetCharacteristicNotification(chr0, true);
+                        gatt.SetCharacteristicNotification(chr0, true);
 
                         BluetoothGattDescriptor desc0 = chr0.GetDescriptor(CLIENT_CHARACTERISTIC_CONFIG_UUID);
                         if (desc0 != null)
@@ -315,7 +315,7 @@ namespace Ixnovel.Resources.layout
                     if (chr1 != null)
                     {
                         chrRead = chr1;
-                        bool regist1 = gatt.SetCharacteristicNotification(chr1, true);
+                        gatt.SetCharacteristicNotification(chr1, true);
 
                         BluetoothGattDescriptor desc1 = chr1.GetDescriptor(CLIENT_CHARACTERISTIC_CONFIG_UUID);
                         if (desc1 != null)
